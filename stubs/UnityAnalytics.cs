@@ -1,0 +1,8 @@
+// Stand-in for Unity Analytics (UnityEngine.Analytics): sends nothing.
+using System.Collections.Generic;
+
+namespace UnityEngine.Analytics {
+	public static class Analytics {
+		public static void CustomEvent(string customEventName, IDictionary<string, object> eventData) { }
+	}
+}

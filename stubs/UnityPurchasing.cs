@@ -1,0 +1,2 @@
+// Stand-in for Unity IAP (UnityEngine.Purchasing), a billing service: the game only names the namespace.
+namespace UnityEngine.Purchasing { }
