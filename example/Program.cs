@@ -18,7 +18,7 @@ public class Scene {
 	public LevelsJSON levels;
 	public Camera mainCam, pieceCam;
 
-	// A fresh scene: the last one is destroyed and its tweens killed, as loading a scene does.
+	// A fresh scene: the last one is destroyed and the running tweens are killed.
 	public static Scene Build() {
 		if (last != null) GameObject.Destroy(last.root);
 		DOTween.KillAll();
