@@ -75,7 +75,6 @@ namespace DG.Tweening {
 		public static Tween DOFade(this SpriteRenderer target, float endValue, float duration) => DOTween.To(target, duration, () => { var s = target.color; return e => target.color = new Color(s.r, s.g, s.b, s.a * (1 - e) + endValue * e); });
 		public static Tween DOOrthoSize(this Camera target, float endValue, float duration) => DOTween.To(target, duration, () => { float s = target.orthographicSize; return e => target.orthographicSize = s * (1 - e) + endValue * e; });
 		public static Tween DOMoveX(this Transform target, float endValue, float duration) => DOTween.To(target, duration, () => { var s = target.position; return e => target.position = new Vector3(s.x * (1 - e) + endValue * e, s.y, s.z); });
-		public static Tween DOMove(this Transform target, Vector3 endValue, float duration) => DOTween.To(target, duration, () => { var s = target.position; return e => target.position = s * (1 - e) + endValue * e; });
 		public static Tween DOLocalMove(this Transform target, Vector3 endValue, float duration) => DOTween.To(target, duration, () => { var s = target.localPosition; return e => target.localPosition = s * (1 - e) + endValue * e; });
 		public static Tween DOScale(this Transform target, float endValue, float duration) => DOTween.To(target, duration, () => { var s = target.localScale; return e => target.localScale = s * (1 - e) + new Vector3(endValue, endValue, endValue) * e; });
 		public static void DOKill(this Component target) { foreach (var t in DOTween.running.ToArray()) if (ReferenceEquals(t.target, target)) t.Kill(); }

@@ -227,6 +227,11 @@ public class JobTests {
 		g.Hint();
 		s.Wait(0.7f);
 		Assert.Equal(1, CloudVariables.hints);
+		s.Pieces.localPosition = new Vector3(2.078342f, 0f, 0f);
+		s.Piece("p2").localPosition = Vector3.zero;
+		g.Hint();
+		s.Wait(0.7f);
+		Assert.True((Vector2)s.Piece("p2").localPosition == s.levels.hintLocation.level[0].pieces[1].pieces);
 	}
 
 	[Theory, InlineData(true), InlineData(false)]

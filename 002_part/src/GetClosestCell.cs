@@ -415,7 +415,7 @@ public class GetClosestCell : GridBehaviour<PointyHexPoint> {
 						Sort (piece.name);
 
 						if ((Vector2)piece.localPosition != h.pieces) {
-							hintMove = piece.DOMove(h.pieces, 0.5f);
+							hintMove = piece.DOLocalMove(h.pieces, 0.5f);
 							CloudOnce.CloudVariables.hints --;
 							if (CloudOnce.CloudVariables.hints > 0) {
 								hintCount.text = CloudOnce.CloudVariables.hints.ToString();
