@@ -227,7 +227,7 @@ public class JobTests {
 		g.Hint();
 		s.Wait(0.7f);
 		Assert.Equal(1, CloudVariables.hints);
-		s.Pieces.localPosition = new Vector3(2.078342f, 0f, 0f);
+		s.Pieces.localPosition = Cell(2, 0);
 		s.Piece("p2").localPosition = Vector3.zero;
 		g.Hint();
 		s.Wait(0.7f);
