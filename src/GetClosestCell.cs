@@ -47,8 +47,7 @@ public class GetClosestCell : GridBehaviour<PointyHexPoint> {
 		// as the grid has cells, or this throws IndexOutOfRange.
 		foreach (var p in Grid)	{
 			Vector2 v2 = Map[p];
-			Vector2 screenPosition = PieceCam.WorldToScreenPoint(transform.TransformPoint(v2));
-			coord[i] = screenPosition;
+			coord[i] = PieceCam.WorldToScreenPoint(transform.TransformPoint(v2));
 			i++;
 		}
 	}
@@ -258,7 +257,7 @@ public class GetClosestCell : GridBehaviour<PointyHexPoint> {
 			// A layer of 0 on the first saved piece means no layout has been saved yet, so the
 			// prefab's own positions are kept. Saved entries map to pieces by child index.
 			if (LJ.saveLocation.level[GM.CurrentLevel - 1].pieces[i].layer != 0) {
-				foreach (Transform child in level.transform.GetChild(1).transform) {
+				foreach (Transform child in level.transform.GetChild(1)) {
 					child.localPosition = LJ.saveLocation.level[GM.CurrentLevel - 1].pieces[i].pieces;
 					child.GetComponent<SpriteRenderer>().sortingOrder = LJ.saveLocation.level[GM.CurrentLevel - 1].pieces[i].layer;
 					i++;
@@ -285,7 +284,7 @@ public class GetClosestCell : GridBehaviour<PointyHexPoint> {
 	void SS() {
 		// Registers each piece for layering and snaps it onto the nearest cell, so saved or
 		// authored positions always end up on the grid.
-		foreach (Transform child in level.transform.GetChild(1).transform) {
+		foreach (Transform child in level.transform.GetChild(1)) {
 			pieceCount++;
 			pieceOrder.Add(child);
 			child.position = Snap(Camera.main.WorldToScreenPoint(child.position), child.name);
@@ -336,7 +335,7 @@ public class GetClosestCell : GridBehaviour<PointyHexPoint> {
 
 		float distance = Vector3.Distance(spriteCell.transform.position, screenPos);
 
-		var pos = ((SpriteCell)cell).transform.position;
+		var pos = spriteCell.transform.position;
 
 		float minDistance = distance;
 
@@ -363,10 +362,10 @@ public class GetClosestCell : GridBehaviour<PointyHexPoint> {
 		if (tutorial.activeSelf && level.name == "Level01(Clone)") {
 			foreach (Transform piece in pieceOrder) {
 				if ((piece.name == "p1") && piece.localPosition != new Vector3(-1.039171f, -1.800026f, 0f)) {
-					tutorial.transform.GetChild(1).transform.gameObject.SetActive(false);
+					tutorial.transform.GetChild(1).gameObject.SetActive(false);
 				}
 				if ((piece.name == "p2") && piece.localPosition != new Vector3(1.039171f, -1.800026f, 0f)) {
-					tutorial.transform.GetChild(2).transform.gameObject.SetActive(false);
+					tutorial.transform.GetChild(2).gameObject.SetActive(false);
 				}
 			}
 		}
@@ -374,7 +373,7 @@ public class GetClosestCell : GridBehaviour<PointyHexPoint> {
 		int i = 0;
 		// Saves by child index, in the same order instateObj reads back. Reordering the prefab's
 		// pieces would mismatch saved data.
-		foreach (Transform piece in level.transform.GetChild(1).transform) {
+		foreach (Transform piece in level.transform.GetChild(1)) {
 			LJ.saveLocation.level[GM.CurrentLevel - 1].pieces[i].pieces = piece.localPosition;
 			LJ.saveLocation.level[GM.CurrentLevel - 1].pieces[i].layer = piece.GetComponent<SpriteRenderer>().sortingOrder;
 			i++;
@@ -390,8 +389,8 @@ public class GetClosestCell : GridBehaviour<PointyHexPoint> {
 
 	public void EndAnim() {
 		if (level != null) {
-			level.transform.GetChild(0).transform.GetComponent<SpriteRenderer>().DOFade(0f, 1.5f).SetDelay(0.25f); 
-			level.transform.GetChild(0).transform.DOScale(1.5f, 1.5f).SetDelay(0.25f);
+			level.transform.GetChild(0).GetComponent<SpriteRenderer>().DOFade(0f, 1.5f).SetDelay(0.25f); 
+			level.transform.GetChild(0).DOScale(1.5f, 1.5f).SetDelay(0.25f);
 			if (MainCam.orthographicSize != 4.5f){
 				MainCam.DOOrthoSize(4.5f, 1f);
 			}
@@ -411,7 +410,7 @@ public class GetClosestCell : GridBehaviour<PointyHexPoint> {
 					// piece is already placed, no hint is spent.
 					foreach (var h in LJ.hintLocation.level[GM.CurrentLevel - 1].pieces) {
 
-						var piece = level.transform.GetChild(1).transform.GetChild(h.layer - 1).transform;
+						var piece = level.transform.GetChild(1).GetChild(h.layer - 1);
 						Sort (piece.name);
 
 						if ((Vector2)piece.localPosition != h.pieces) {
