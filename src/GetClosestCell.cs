@@ -54,7 +54,7 @@ public class GetClosestCell : GridBehaviour<PointyHexPoint> {
 
 	/// <summary>
 	/// Switches the screen to a level, where levelid is 1-based (level 1 reads levelNames[0]).
-	/// Touch stays off until SS runs after the new level slides in.
+	/// Touch stays off until SnapPieces runs after the new level slides in.
 	/// </summary>
 	public void LoadLevel(int levelid) {
 		EasyTouch.SetEnabled(false);
@@ -264,7 +264,7 @@ public class GetClosestCell : GridBehaviour<PointyHexPoint> {
 				}
 			}
 
-			level.transform.DOMoveX(0f, 0.6f).OnComplete(SS).SetDelay(0.5f).OnStart(PlayDlyd);
+			level.transform.DOMoveX(0f, 0.6f).OnComplete(SnapPieces).SetDelay(0.5f).OnStart(PlayDlyd);
             GameAnalytics.NewProgressionEvent(GAProgressionStatus.Start, levelid.ToString("D2"));
 		}
 	}
@@ -281,7 +281,7 @@ public class GetClosestCell : GridBehaviour<PointyHexPoint> {
 		}
 	}
 
-	void SS() {
+	void SnapPieces() {
 		// Registers each piece for layering and snaps it onto the nearest cell, so saved or
 		// authored positions always end up on the grid.
 		foreach (Transform child in level.transform.GetChild(1)) {
