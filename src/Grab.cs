@@ -8,9 +8,9 @@ public class Grab : MonoBehaviour
     public GetClosestCell coArr;
 	Texture2D myTex;
 	/// <summary>
-	/// r and l are the pixels 6 px left and right of a cell; v holds the previous cell's r.
+	/// left and right are the pixels 6 px either side of a cell; previous holds the previous cell's left.
 	/// </summary>
-	Color r; Color l; Color v;
+	Color left; Color right; Color previous;
 	Color fblack = new Color(0,0,0,0);
 	Vector3 current = Vector3.zero;
     public GameManager GM;
@@ -39,52 +39,52 @@ public class Grab : MonoBehaviour
             // Size and read rect must match the 384x384 render area or samples land on the wrong
             // pixels.
             myTex = new Texture2D(384, 384);
-            v = fblack;
+            previous = fblack;
 
             myTex.ReadPixels(new Rect(0, 0, 384, 384), 0, 0, false);
 
-            // Cell order matters because v carries the left sample from one cell into the next.
-            foreach (Vector2 gex in coArr.coord)
+            // Cell order matters because previous carries the left sample from one cell into the next.
+            foreach (Vector2 point in coArr.coord)
             {
-                r = myTex.GetPixel((int)gex.x - 6, (int)gex.y);
-                l = myTex.GetPixel((int)gex.x + 6, (int)gex.y);
+                left = myTex.GetPixel((int)point.x - 6, (int)point.y);
+                right = myTex.GetPixel((int)point.x + 6, (int)point.y);
 
                 // Adds a product with the previous cell only when both it and this cell's right
                 // sample are non-transparent.
-                if (v!=fblack&&l!=fblack)
+                if (previous!=fblack&&right!=fblack)
                 {
-                    current.x += v.r * r.r;
-                    current.y += v.g * r.g;
-                    current.z += v.b * r.b;
+                    current.x += previous.r * left.r;
+                    current.y += previous.g * left.g;
+                    current.z += previous.b * left.b;
                 }
 
-                v = r;
+                previous = left;
 
                 // Two filled neighbours add their product; a single filled side adds its colour
                 // unchanged; two empty sides add nothing.
-                if (r != fblack)
+                if (left != fblack)
                 {
-                    if (l != fblack)
+                    if (right != fblack)
                     {
-                        current.x += l.r * r.r;
-                        current.y += l.g * r.g;
-                        current.z += l.b * r.b;
+                        current.x += right.r * left.r;
+                        current.y += right.g * left.g;
+                        current.z += right.b * left.b;
                     }
 
                     else
                     {
-                        current.x += r.r;
-                        current.y += r.g;
-                        current.z += r.b;
+                        current.x += left.r;
+                        current.y += left.g;
+                        current.z += left.b;
                     }
 
                 }
 
-                else if (l != fblack)
+                else if (right != fblack)
                 {
-                    current.x += l.r;
-                    current.y += l.g;
-                    current.z += l.b;
+                    current.x += right.r;
+                    current.y += right.g;
+                    current.z += right.b;
                 }
 
             }
