@@ -11,7 +11,7 @@ public class Grab : MonoBehaviour
 	/// left and right are the pixels 6 px either side of a cell; previous holds the previous cell's left.
 	/// </summary>
 	Color left; Color right; Color previous;
-	Color fblack = new Color(0,0,0,0);
+	Color fblack = Color.clear;
 	Vector3 current = Vector3.zero;
     public GameManager GM;
     public Camera PieceCam;
