@@ -12,11 +12,11 @@ using Xunit;
 // The stand-ins hold static state: one test at a time, each on a fresh scene.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-public class JobTests {
+public class GameTests {
 	readonly Scene s;
 	readonly GetClosestCell g;
 
-	public JobTests() {
+	public GameTests() {
 		CultureInfo.CurrentUICulture = new CultureInfo("en-US");
 		GetClosestCell.LayerLocked = Grab.grab = false;
 		CloudVariables.hints = 0;
