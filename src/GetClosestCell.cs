@@ -46,8 +46,7 @@ public class GetClosestCell : GridBehaviour<PointyHexPoint> {
 		// Fills coord in the grid's enumeration order, so coord must hold at least as many entries
 		// as the grid has cells, or this throws IndexOutOfRange.
 		foreach (var p in Grid)	{
-			Vector2 v2 = Map[p];
-			coord[i] = PieceCam.WorldToScreenPoint(transform.TransformPoint(v2));
+			coord[i] = PieceCam.WorldToScreenPoint(transform.TransformPoint(Map[p]));
 			i++;
 		}
 	}
